@@ -72,13 +72,18 @@ public class TrayTests {
 		Process tray = LauncherTests.Start("");
 		tray.OutputDataReceived += (sender, e) => { lock(output) output.AppendLine(e.Data); };
 		tray.BeginOutputReadLine();
-		for(int i=0; i<300 && !output.ToString().Contains("GET /"); i++)
+		for(int i=0; i<300; i++) {
+			lock(output)
+				if(output.ToString().Contains("GET /"))
+					break;
 			Thread.Sleep(100);
+		}
 		tray.Kill();
 		foreach(Process server in Process.GetProcessesByName("wamp.net.php"))
 			server.Kill();
 		File.Delete(iniPath);
-		return output.ToString();
+		lock(output)
+			return output.ToString();
 	}
 
 	[Fact]
