@@ -166,9 +166,9 @@ namespace Wamp.NET {
 		static void startServer() {
 			Process runServer = new Process();
 			runServer.StartInfo.CreateNoWindow = true;
-			// This path is relative, so it resolves against the working directory, unlike the
-			// document root below.
-			runServer.StartInfo.FileName = "manager" + "\\bin\\dev-svr\\wamp.net.php.exe";
+			// Built from the exe's folder, like the document root below, so that it does not
+			// depend on the working directory.
+			runServer.StartInfo.FileName = path + "\\manager" + "\\bin\\dev-svr\\wamp.net.php.exe";
 			runServer.StartInfo.Arguments = string.Format("-S {0}:{1} -t {2} {3}", Settings.address, Settings.port, path + "\\manager\\public", path+ "\\manager\\public\\index.php");
 			runServer.StartInfo.UseShellExecute = false;
 			runServer.StartInfo.Verb = "runas";

@@ -69,6 +69,7 @@ public class TrayTests {
 		string iniPath = LauncherTests.root + "/src/bin/Debug/net48/Wamp.NET.ini";
 		File.WriteAllText(iniPath, ini);
 		var output = new StringBuilder();
+		// Started from the tests' folder, not the exe's, as from a shortcut.
 		Process tray = LauncherTests.Start("");
 		tray.OutputDataReceived += (sender, e) => { lock(output) output.AppendLine(e.Data); };
 		tray.BeginOutputReadLine();
