@@ -99,10 +99,10 @@ namespace Wamp.NET {
 
 					Application.Run();
 					appIcon.Visible = false;
-					// The mutex is released before the server is killed, so a new instance can
-					// start while shutdown finishes.
-					mootex.ReleaseMutex();
+					// The server is killed before the mutex is released, so a new instance does
+					// not start its server while this one's shutdown can still kill it.
 					killServer();
+					mootex.ReleaseMutex();
 				} else {
 					launchURL();
 				}
