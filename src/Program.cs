@@ -90,9 +90,9 @@ namespace Wamp.NET {
 					appIcon.Visible = true;
 
 					startServer();
-					// Waits only once, 100 ms, when the first probe fails; the browser opens
-					// whether or not the server answered.
-					if(!Check_Server_Running()) {
+					// Probes every 100 ms for up to 5 s; the browser opens whether or not the
+					// server answered.
+					for(int i=0; i<50 && !Check_Server_Running(); i++) {
 						System.Threading.Thread.Sleep(100);
 					}
 					launchURL();
