@@ -16,7 +16,7 @@ namespace Wamp.NET {
 		/// <summary>
 		/// Held for the life of the tray instance so a second launch only opens the browser.
 		/// </summary>
-		static Mutex mootex;
+		static Mutex mutex;
 
 		[STAThread]
 		static void Main(string[] args) {
@@ -62,7 +62,7 @@ namespace Wamp.NET {
 				bool run;
 				// The mutex is named after the product, so any second instance of the same product
 				// sees run as false.
-				mootex = new Mutex(true, Application.ProductName.ToString(), out run);
+				mutex = new Mutex(true, Application.ProductName.ToString(), out run);
 				// Config loads before the branch because both the tray and the second-instance
 				// path build the URL from it.
 				loadConfig();
@@ -102,7 +102,7 @@ namespace Wamp.NET {
 					// The server is killed before the mutex is released, so a new instance does
 					// not start its server while this one's shutdown can still kill it.
 					killServer();
-					mootex.ReleaseMutex();
+					mutex.ReleaseMutex();
 				} else {
 					launchURL();
 				}
