@@ -62,7 +62,7 @@ namespace Wamp.NET {
 				bool run;
 				// The mutex is named after the product, so any second instance of the same product
 				// sees run as false.
-				mutex = new Mutex(true, Application.ProductName.ToString(), out run);
+				mutex = new Mutex(true, Application.ProductName, out run);
 				// Config loads before the branch because both the tray and the second-instance
 				// path build the URL from it.
 				loadConfig();
